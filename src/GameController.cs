@@ -239,7 +239,8 @@ public class GameController : MonoBehaviour
 
     public void LoadMenu()
     {
-        // Loads the scene at build index 0.
+        // Loads the scene at build index 0. Time runs again there, as the pause menu stopped it.
+        Time.timeScale = 1f;
         SceneManager.LoadScene(0);
 
     }
