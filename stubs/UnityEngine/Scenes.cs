@@ -1,0 +1,50 @@
+// A stand-in for the Unity engine's scene management: the scenes of the build, built in code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement;
+
+public struct Scene
+{
+    public string name { get; internal set; }
+}
+
+public static class SceneManager
+{
+    static readonly List<(string name, Action build)> scenes = new();
+    static int active = -1, pending = -1;
+
+    public static int sceneCountInBuildSettings => scenes.Count;
+
+    /// <summary>
+    /// Adds a scene to the build, in build order; build makes its objects.
+    /// </summary>
+    public static void AddToBuild(string name, Action build) => scenes.Add((name, build));
+
+    public static Scene GetActiveScene() => new Scene { name = active < 0 ? "" : scenes[active].name };
+
+    public static void LoadScene(int sceneBuildIndex) => pending = sceneBuildIndex;
+
+    public static void LoadScene(string sceneName)
+    {
+        pending = scenes.FindIndex(s => s.name == sceneName);
+        if (pending < 0)
+            Console.WriteLine($"Scene '{sceneName}' couldn't be loaded: it is not in the build");
+    }
+
+    // Destroys the objects of the last scene and builds the one asked for.
+    internal static void Apply()
+    {
+        if (pending < 0)
+            return;
+        (active, pending) = (pending, -1);
+        Engine.doomed.AddRange(Engine.objects.Where(g => g.transform.parent is null));
+        Engine.Flush();
+        Engine.loading = true;
+        scenes[active].build();
+        Engine.loading = false;
+        Engine.objects.Where(g => g.transform.parent is null).ToList().ForEach(Engine.Wake);
+        Console.WriteLine("Scene loaded: " + scenes[active].name);
+    }
+}
