@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -24,12 +23,17 @@ public static class Program
         };
         Boot();
         for (string line; !quit && (line = Console.ReadLine()) != null;)
-            Command(line);
+            try
+            {
+                Command(line);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.GetBaseException().Message);
+            }
     }
 
-    /// <summary>
-    /// Registers the scenes in build order and loads build index 0.
-    /// </summary>
+    // Registers the scenes in build order and loads build index 0.
     public static void Boot()
     {
         if (SceneManager.sceneCountInBuildSettings == 0)
@@ -45,57 +49,29 @@ public static class Program
 
     public static void Command(string line)
     {
-        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        try
-        {
-            switch (words.FirstOrDefault())
-            {
-                case null:
-                    break;
-                case "wait":
-                    for (int i = (int)MathF.Round(Number(words[1]) * 60); i > 0 && !quit; i--)
-                        Engine.Frame();
-                    break;
-                case "click":
-                    Click(words[1]);
-                    break;
-                case "set":
-                    InputSystem.FindControl(words[1]).Set(new Vector2(Number(words[2]), words.Length > 3 ? Number(words[3]) : 0));
-                    break;
-                case "show":
-                    Show();
-                    break;
-                default:
-                    throw new FormatException();
-            }
-        }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
-        {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Append("").ToArray();
+        float Number(int i) => words.Length > i + 1 ? float.Parse(words[i], CultureInfo.InvariantCulture) : 0;
+        if (words[0] == "wait")
+            for (int i = (int)MathF.Round(Number(1) * 60); i > 0 && !quit; i--)
+                Engine.Frame();
+        else if (words[0] == "click")
+            Click(words[1]);
+        else if (words[0] == "set")
+            InputSystem.FindControl(words[1]).Set(new Vector2(Number(2), Number(3)));
+        else if (words[0] == "show")
+            Show();
+        else if (words[0] != "")
             Console.WriteLine("Commands: wait S | click NAME | set PATH X [Y] | show");
-        }
     }
-
-    static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);
 
     // A UI button: calls the public method of that name on the scene's scripts.
     static void Click(string method)
     {
-        foreach (MonoBehaviour script in Object.FindObjectsOfType<MonoBehaviour>())
-        {
-            MethodInfo target = script.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-            if (target == null)
-                continue;
-            try
-            {
-                target.Invoke(script, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Console.WriteLine($"Exception in {script.GetType().Name}.{method}: {e.InnerException.Message}");
-            }
-            return;
-        }
-        Console.WriteLine("No button calls " + method);
+        MonoBehaviour script = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(s => s.GetType().GetMethod(method) != null);
+        if (script)
+            script.GetType().GetMethod(method).Invoke(script, null);
+        else
+            Console.WriteLine("No button calls " + method);
     }
 
     static void Show()

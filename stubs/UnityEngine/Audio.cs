@@ -3,9 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class AudioClip : Object
-    {
-    }
+    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {
@@ -17,10 +15,8 @@ namespace UnityEngine
     }
 }
 
+// The scripts name this namespace and use none of its types.
 namespace UnityEngine.Audio
 {
-    // The scripts name this namespace and use none of its types.
-    internal static class Placeholder
-    {
-    }
+    internal class Placeholder { }
 }

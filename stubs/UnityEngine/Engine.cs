@@ -9,9 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 
-/// <summary>
-/// The host's handle on the player loop.
-/// </summary>
+// The host's handle on the player loop.
 public static class Engine
 {
     internal const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -22,9 +20,7 @@ public static class Engine
     internal static float time;
     internal static bool loading;
 
-    /// <summary>
-    /// Runs one frame at 60 a second: the physics step, Update, coroutines, the scene load asked for.
-    /// </summary>
+    // Runs one frame at 60 a second: the physics step, Update, coroutines, the scene load asked for.
     public static void Frame()
     {
         Time.deltaTime = Time.timeScale / 60f;
@@ -50,9 +46,7 @@ public static class Engine
         logged.Clear();
     }
 
-    /// <summary>
-    /// Makes a prefab of an object: it takes no part in the world until instantiated.
-    /// </summary>
+    // Makes a prefab of an object: it takes no part in the world until instantiated.
     public static void MakeAsset(GameObject prefab)
     {
         foreach (Transform t in prefab.GetComponentsInChildren<Transform>())

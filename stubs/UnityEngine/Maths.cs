@@ -91,15 +91,9 @@ public static class Random
 {
     static readonly System.Random source = new();
 
-    // A uniformly random rotation.
-    public static Quaternion rotation
-    {
-        get
-        {
-            float u = source.NextSingle(), a = source.NextSingle() * 2 * MathF.PI, b = source.NextSingle() * 2 * MathF.PI;
-            return new Quaternion(MathF.Sqrt(1 - u) * MathF.Sin(a), MathF.Sqrt(1 - u) * MathF.Cos(a), MathF.Sqrt(u) * MathF.Sin(b), MathF.Sqrt(u) * MathF.Cos(b));
-        }
-    }
+    public static Quaternion rotation => Quaternion.Euler(Angle(), Angle(), Angle());
+
+    static float Angle() => source.NextSingle() * 360;
 }
 
 public struct Color

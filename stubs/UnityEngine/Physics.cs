@@ -12,11 +12,10 @@ public enum ForceMode { Force, Impulse }
 public class Rigidbody : Component
 {
     public Vector3 velocity;
-    public float mass = 1f;
     public bool isKinematic, detectCollisions = true;
 
     public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
-        velocity += force * ((mode == ForceMode.Force ? Time.deltaTime : 1f) / mass);
+        velocity += force * (mode == ForceMode.Force ? Time.deltaTime : 1f);
 
     // Falls off to nothing at the radius; pushes from a point upwardsModifier below the explosion.
     public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
@@ -62,8 +61,6 @@ public class ControllerColliderHit
 {
     public Collider collider;
     public Vector3 moveDirection;
-
-    public Rigidbody rigidbody => collider.attachedRigidbody;
 }
 
 public class Collision
@@ -214,15 +211,12 @@ public static class Physics
 
 public class Camera : Behaviour
 {
-    // The screen is 1280 by 720 pixels, 36 to a unit; its centre shows the camera's position.
-    const float Width = 1280, Height = 720, PixelsPerUnit = 36;
-
     public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
 
-    // An orthographic projection.
+    // Orthographic, on a screen of 1280 by 720 pixels, 36 to a unit, centred on the camera.
     public Vector3 WorldToScreenPoint(Vector3 position)
     {
         Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-        return new Vector3(Width / 2 + p.x * PixelsPerUnit, Height / 2 + p.y * PixelsPerUnit, p.z);
+        return new Vector3(640 + p.x * 36, 360 + p.y * 36, p.z);
     }
 }

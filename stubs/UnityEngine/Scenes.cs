@@ -17,9 +17,7 @@ public static class SceneManager
 
     public static int sceneCountInBuildSettings => scenes.Count;
 
-    /// <summary>
-    /// Adds a scene to the build, in build order; build makes its objects.
-    /// </summary>
+    // Adds a scene to the build, in build order; build makes its objects.
     public static void AddToBuild(string name, Action build) => scenes.Add((name, build));
 
     public static Scene GetActiveScene() => new Scene { name = active < 0 ? "" : scenes[active].name };
