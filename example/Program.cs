@@ -33,7 +33,6 @@ public static class Program
             }
     }
 
-    // Registers the scenes in build order and loads build index 0.
     public static void Boot()
     {
         if (SceneManager.sceneCountInBuildSettings == 0)
@@ -42,7 +41,6 @@ public static class Program
             SceneManager.AddToBuild("Game", Game);
             SceneManager.AddToBuild("GameFinish", GameFinish);
         }
-        Time.timeScale = 1f;
         SceneManager.LoadScene(0);
         Engine.Frame();
     }
@@ -91,12 +89,10 @@ public static class Program
                 Show(child, indent + "  ");
     }
 
-    static GameObject Place(string name, float x, float y, float z, GameObject parent = null)
+    static GameObject Place(string name, float x, float y, float z)
     {
         var place = new GameObject(name);
         place.transform.position = new Vector3(x, y, z);
-        if (parent)
-            place.transform.SetParent(parent.transform);
         return place;
     }
 
@@ -121,7 +117,8 @@ public static class Program
         controller._GrabJoint = player.AddComponent<Joint>();
         controller._PickUpSound = Clip("pickup");
         controller._DropSound = Clip("drop");
-        GameObject grabber = Place("Grabber", x + 1, 1, z, player);
+        GameObject grabber = Place("Grabber", x + 1, 1, z);
+        grabber.transform.SetParent(player.transform);
         controller._GrabCollider = grabber.AddComponent<SphereCollider>();
         controller._GrabCollider.isTrigger = true;
         grabber.AddComponent<Grabber>();
@@ -138,15 +135,13 @@ public static class Program
         GameObject controller = Place("GameController", 0, 1, 0);
         controller.AddComponent<AudioSource>();
         var game = controller.AddComponent<GameController>();
-        game.DefaultInNoise = Clip("door bell");
+        game.DefaultInNoise = Clip("doorbell");
         game.DefaultOutNoise = Clip("goodbye");
         game.DefaultConnectNoise = Clip("click");
         game.CharacterSpawn = Place("CharacterSpawn", 0, 0, 8).transform;
         game.CharacterDespawn = Place("CharacterDespawn", -25, 0, 8).transform;
         game._SpeachBubble = Place("SpeechBubble", 0, 3, 8).AddComponent<TMP_Text>();
         game.PauseMenu = Place("PauseMenu", 0, 0, 0);
-        Place("Resume", 0, 0, 0, game.PauseMenu);
-        Place("Menu", 0, 0, 0, game.PauseMenu);
         game.PauseMenu.SetActive(false);
 
         // Prefabs: a blank placeholder stands for the customer's art.
@@ -185,7 +180,7 @@ public static class Program
     static CustomerScriptableAsset Customer(string name, GameObject image, string inText, string outText, params GameObject[] pieces)
     {
         var customer = ScriptableObject.CreateInstance<CustomerScriptableAsset>();
-        customer.name = customer.CharacterName = name;
+        customer.CharacterName = name;
         customer.PlayerImage = image;
         customer.InText = inText;
         customer.OutText = outText;

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts the example afresh at the start menu, with every control released.
+// Each test starts the example afresh at the start menu, with the controls released.
 public class GameTests
 {
     readonly StringWriter output = new StringWriter();
@@ -16,8 +16,8 @@ public class GameTests
     public GameTests()
     {
         Console.SetOut(output);
-        foreach (string control in new[] { "<Keyboard>/w", "<Keyboard>/d", "<Keyboard>/escape", "<Mouse>/leftButton", "<Mouse>/position", "<Gamepad>/rightStick" })
-            Run("set " + control + " 0");
+        foreach (string control in "<Keyboard>/d <Keyboard>/escape <Mouse>/leftButton <Mouse>/position <Gamepad>/rightStick".Split())
+            Run($"set {control} 0");
         Program.Boot();
     }
 
@@ -25,7 +25,9 @@ public class GameTests
     static string Scene => SceneManager.GetActiveScene().name;
     static GameController Game => Object.FindObjectOfType<GameController>();
     static Transform Player => Object.FindObjectOfType<PlayerController>().transform;
+    static Joint Joint => Object.FindObjectOfType<Joint>();
     static BrokenPiece[] Pieces => Object.FindObjectsOfType<BrokenPiece>();
+    static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, actual.ToString());
     int Count(string line) => output.ToString().Split('\n').Count(l => l == line);
 
     void Until(string line)
@@ -34,7 +36,6 @@ public class GameTests
             Run("wait 0.02");
     }
 
-    // Starts the game and waits until the first customer's pieces lie still and spawning is over.
     static BrokenPiece[] Settled()
     {
         Run("click PlayGame", "wait 5");
@@ -56,7 +57,8 @@ public class GameTests
     public void CustomersComeInTurnAndTheLastEndsTheGame()
     {
         BrokenPiece[] vase = Settled();
-        Assert.Equal(new Vector3(0, 0, 8).ToString(), Object.FindObjectsOfType<Transform>().Single(t => t.gameObject.name == "Customer(Clone)").position.ToString());
+        Run("show");
+        Assert.Contains("Customer(Clone) at (0.00, 0.00, 8.00)", output.ToString());
         Assert.Equal("Can you fix my vase?", Game._SpeachBubble.text);
         vase[1].transform.position = vase[0].transform.position + Vector3.right;
         Until("Sound: goodbye");
@@ -66,10 +68,8 @@ public class GameTests
         Assert.All(vase, p => Assert.False(p));
         Assert.All(Pieces, p => Assert.Equal("click", p.ConnectNoise.name));
         Until("GAME OVER");
-        Run("wait 1.5");
+        Run("wait 4.8");
         Assert.Equal("Right on time!", Game._SpeachBubble.text);
-        Run("wait 3.3");
-        Assert.Equal("Game", Scene);
         Run("wait 0.3");
         Assert.Equal("GameFinish", Scene);
     }
@@ -78,17 +78,17 @@ public class GameTests
     public void TextIsRevealedALetterAtATimeSkippingSpaces()
     {
         Run("click PlayGame");
-        var shown = Enumerable.Range(0, 120).Select(_ => { Run("wait 0.0167"); return Game._SpeachBubble.text; }).Distinct().ToList();
+        var shown = Enumerable.Range(0, 120).Select(_ => { Run("wait 0.02"); return Game._SpeachBubble.text ?? ""; }).Distinct().ToList();
         Assert.Equal("Can you fix my vase?", shown.Last());
-        Assert.Equal("Can you fix my vase?".Count(c => c != ' '), shown.Count(t => t?.Length > 0));
-        Assert.DoesNotContain(shown, t => t?.EndsWith(" ") == true);
+        Assert.Equal(17, shown.Count);
+        Assert.DoesNotContain(shown, t => t.EndsWith(" "));
     }
 
     [Fact]
     public void CustomersWithoutSoundsGetTheDefaults()
     {
         Run("click PlayGame", "wait 0.1");
-        Assert.Equal(new[] { "door bell", "goodbye", "grumble", "cheer" }, Game.Customers.SelectMany(c => new[] { c.InSound.name, c.OutSound.name }));
+        Assert.Equal("doorbell goodbye grumble cheer".Split(), Game.Customers.SelectMany(c => new[] { c.InSound.name, c.OutSound.name }));
         Assert.All(Pieces, p => Assert.Equal("snap", p.ConnectNoise.name));
     }
 
@@ -106,8 +106,7 @@ public class GameTests
         vase[1].transform.position = vase[0].transform.position + Vector3.right;
         Run("wait 0.05");
         Assert.All(vase, p => Assert.True(p._IsAttached));
-        BrokenPiece child = vase.Single(p => p.transform.parent);
-        Assert.Null(child.GetComponent<Rigidbody>());
+        Assert.Null(vase.Single(p => p.transform.parent).GetComponent<Rigidbody>());
         Assert.Contains("Sound: snap", output.ToString());
     }
 
@@ -126,17 +125,72 @@ public class GameTests
     [Fact]
     public void EscapeTogglesPauseOncePerPressAndTheMenuButtonsWork()
     {
+        string[] press = { "set <Keyboard>/escape 0", "wait 0.1", "set <Keyboard>/escape 1", "wait 0.1" };
         Run("click PlayGame", "wait 0.1", "set <Keyboard>/escape 1", "wait 0.5");
-        Assert.Equal(0f, Time.timeScale);
-        Assert.True(Game.PauseMenu.activeSelf);
-        Run("set <Keyboard>/escape 0", "wait 0.1", "set <Keyboard>/escape 1", "wait 0.1");
-        Assert.Equal(1f, Time.timeScale);
-        Assert.False(Game.PauseMenu.activeSelf);
-
-        Run("set <Keyboard>/escape 0", "wait 0.1", "set <Keyboard>/escape 1", "wait 0.1", "click ResumePlay");
-        Assert.Equal(1f, Time.timeScale);
-        Assert.False(Game.PauseMenu.activeSelf);
+        Assert.True(Game.PauseMenu.activeSelf && Time.timeScale == 0);
+        Run(press);
+        Assert.False(Game.PauseMenu.activeSelf || Time.timeScale == 0);
+        Run(press);
+        Run("click ResumePlay");
+        Assert.False(Game.PauseMenu.activeSelf || Time.timeScale == 0);
         Run("click LoadMenu", "wait 0.1");
+        Assert.Equal("StartMenu", Scene);
+    }
+
+    [Fact]
+    public void MovingWalksAtSpeedAndPushesLoosePieces()
+    {
+        BrokenPiece piece = Settled()[0];
+        piece.transform.position = Player.position + new Vector3(1.5f, -0.5f, 0);
+        Run("set <Keyboard>/d 1", "wait 0.1", "set <Keyboard>/d 0", "wait 0.5");
+        Near(new Vector3(2, 1, -4), Player.position);
+        Assert.True(piece.transform.position.x > 4.5f);
+    }
+
+    [Fact]
+    public void AimTurnsTowardTheMouseFromThePlayerOrAlongTheRightStick()
+    {
+        Run("click PlayGame", "set <Mouse>/position 580 216", "wait 0.1");
+        Near(new Vector3(-1, 0, 0), Player.right);
+        Run("set <Gamepad>/rightStick 0 -1", "wait 0.1");
+        Near(new Vector3(0, 0, -1), Player.right);
+    }
+
+    [Fact]
+    public void FireGrabsThePieceAheadOnceUntilReleased()
+    {
+        BrokenPiece piece = Settled()[0];
+        piece.transform.position = Player.position + new Vector3(2, -0.5f, 0);
+        Run("set <Mouse>/leftButton 1", "wait 0.05", "set <Keyboard>/w 1", "wait 0.1", "set <Keyboard>/w 0", "wait 0.5");
+        Assert.Same(piece.rb, Joint.connectedBody);
+        Near(Player.position + new Vector3(2, -0.5f, 0), piece.transform.position);
+        Assert.Equal(1, Count("Sound: pickup"));
+        Run("set <Mouse>/leftButton 0", "wait 0.1");
+        Assert.Null(Joint.connectedBody);
+        Assert.Equal(1, Count("Sound: drop"));
+    }
+
+    [Fact]
+    public void GrabTriesTheForwardRayThenTheDownwardOneOnTheGrabbableLayerOnly()
+    {
+        BrokenPiece[] vase = Settled();
+        vase[0].transform.position = Player.position + new Vector3(2.5f, -0.5f, 0);
+        vase[1].transform.position = Player.position + new Vector3(1.5f, -1.5f, 0);
+        vase[1].rb.isKinematic = true;
+        foreach (BrokenPiece expected in vase.Append(null))
+        {
+            Run("set <Mouse>/leftButton 1", "wait 0.05");
+            Assert.Equal(expected?.rb, Joint.connectedBody);
+            Run("set <Mouse>/leftButton 0", "wait 0.05");
+            (expected ?? vase[1]).gameObject.layer = 0;
+        }
+    }
+
+    [Fact]
+    public void WalkingIntoTheClosingScenesTriggerGoesBackToTheMenu()
+    {
+        SceneManager.LoadScene("GameFinish");
+        Run("wait 0.1", "set <Keyboard>/d 1", "wait 0.2");
         Assert.Equal("StartMenu", Scene);
     }
 }

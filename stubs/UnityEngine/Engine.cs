@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 
-// The host's handle on the player loop.
 public static class Engine
 {
     internal const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -20,7 +19,7 @@ public static class Engine
     internal static float time;
     internal static bool loading;
 
-    // Runs one frame at 60 a second: the physics step, Update, coroutines, the scene load asked for.
+    // A frame at 60 a second: the physics step, Update, coroutines, then a scene load.
     public static void Frame()
     {
         Time.deltaTime = Time.timeScale / 60f;
@@ -82,44 +81,39 @@ public static class Engine
     internal static void SendAll(GameObject target, string message, object argument) =>
         target.components.OfType<MonoBehaviour>().ToList().ForEach(s => Send(s, message, argument));
 
-    // Calls the message where the script's class defines it, private or not. An exception is
-    // printed and the frame goes on.
     static void Send(MonoBehaviour script, string message, object argument = null)
     {
         MethodInfo method = script.GetType().GetMethod(message, AnyMember);
-        try
-        {
-            method?.Invoke(script, method.GetParameters().Length == 0 ? null : new[] { argument });
-        }
-        catch (TargetInvocationException e)
-        {
-            Report(script, message, e.InnerException);
-        }
+        Guard(script, message, () => method?.Invoke(script, method.GetParameters().Length == 0 ? null : new[] { argument }));
     }
 
-    static void Report(MonoBehaviour script, string message, Exception e) =>
-        Console.WriteLine($"Exception in {script.GetType().Name}.{message}: {e.GetType().Name}: {e.Message}");
+    internal static void Resume(MonoBehaviour owner, IEnumerator routine) => Guard(owner, "coroutine", () =>
+    {
+        if (routine.MoveNext())
+            routines.Add((owner, routine, time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f)));
+    });
 
-    internal static void Resume(MonoBehaviour owner, IEnumerator routine)
+    // A script's exception is printed and the frame goes on.
+    static void Guard(MonoBehaviour script, string step, Action action)
     {
         try
         {
-            if (routine.MoveNext())
-                routines.Add((owner, routine, time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f)));
+            action();
         }
         catch (Exception e)
         {
-            Report(owner, "coroutine", e);
+            Console.WriteLine($"Exception in {script.GetType().Name}.{step}: {e.GetBaseException().Message}");
         }
     }
 
-    // Removes what Destroy was asked for, once the current pass is over.
     internal static void Flush()
     {
         foreach (Object o in doomed.ToList())
+        {
+            o.destroyed = true;
             if (o is Component component)
                 component.gameObject.components.Remove(component);
-            else if (o is GameObject gameObject)
+            if (o is GameObject gameObject)
             {
                 gameObject.transform.parent?.children.Remove(gameObject);
                 foreach (Transform t in gameObject.GetComponentsInChildren<Transform>())
@@ -129,7 +123,7 @@ public static class Engine
                     t.gameObject.components.ForEach(c => c.destroyed = true);
                 }
             }
-        doomed.ForEach(o => o.destroyed = true);
+        }
         doomed.Clear();
     }
 }

@@ -10,10 +10,9 @@ public class InputControl
     static int changes;
     internal int changed;
 
-    internal InputControl(string path) => this.path = path;
+    internal InputControl(string path) => name = path[(path.LastIndexOf('/') + 1)..];
 
-    public string path { get; }
-    public string name => path.Substring(path.LastIndexOf('/') + 1);
+    public string name { get; }
     public Vector2 value { get; private set; }
 
     // A button's value is its x: 1 pressed, 0 released.
@@ -42,7 +41,7 @@ public class InputAction
 
     public string name { get; }
 
-    // The actuated control that was set last, or null when none is or the action is disabled.
+    // The actuated control set last; null when none is, or while disabled.
     public InputControl activeControl => !enabled ? null
         : bindings.SelectMany(b => b).Where(c => c.value.magnitude > 0).OrderBy(c => c.changed).LastOrDefault();
 

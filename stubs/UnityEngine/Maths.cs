@@ -22,7 +22,7 @@ public struct Vector3
 
     public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
-    public static Vector3 zero => new Vector3(0, 0, 0);
+    public static Vector3 zero => default;
     public static Vector3 one => new Vector3(1, 1, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
     public static Vector3 right => new Vector3(1, 0, 0);

@@ -16,8 +16,6 @@ public class Object
     public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
     public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || (!a && !b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public override bool Equals(object o) => base.Equals(o);
-    public override int GetHashCode() => base.GetHashCode();
 
     public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
     {
@@ -179,7 +177,6 @@ public class Transform : Component, IEnumerable
         return new Vector3(point.x / localScale.x, point.y / localScale.y, point.z / localScale.z);
     }
 
-    // Keeps the world position and rotation.
     public void SetParent(Transform newParent)
     {
         (Vector3 p, Quaternion r) = (position, rotation);

@@ -35,7 +35,6 @@ public class Collider : Component
 
     public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-    // What moves it: its Rigidbody, or the character controller it belongs to.
     internal Component Body => (Component)attachedRigidbody ?? GetComponentInParent<CharacterController>();
 
     internal bool Touches(Collider other, float margin = 0) =>
@@ -112,7 +111,6 @@ public struct LayerMask
     public static implicit operator int(LayerMask mask) => mask.value;
     public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
-    // Layer names as the project's settings give them.
     public static int GetMask(params string[] layerNames)
     {
         layers ??= File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "TagManager.asset"))
@@ -126,7 +124,6 @@ public static class Physics
     const float Gravity = 9.81f, Friction = 6f, Contact = 0.01f;
     static HashSet<(Collider, Collider)> touching = new();
 
-    // The nearest collider on the mask's layers that the ray enters within maxDistance.
     public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
     {
         hitInfo = default;
@@ -151,7 +148,6 @@ public static class Physics
             float low = colliders.Where(c => c.attachedRigidbody == body).Select(c => c.transform.position.y - c.radius).DefaultIfEmpty(0).Min();
             if (low < 0)
             {
-                // On the floor, friction brings it to rest.
                 body.transform.position += Vector3.up * -low;
                 Vector3 flat = new Vector3(body.velocity.x, 0, body.velocity.z);
                 body.velocity = flat - flat.normalized * MathF.Min(flat.magnitude, Friction * dt);
@@ -184,8 +180,8 @@ public static class Physics
                     Push(bodyA, shift * (moveB ? -0.5f : -1f));
                 if (moveB)
                     Push(bodyB, shift * (moveA ? 0.5f : 1f));
-                Engine.SendAll(a.gameObject, "OnCollisionStay", new Collision { gameObject = b.gameObject, rigidbody = bodyB });
-                Engine.SendAll(b.gameObject, "OnCollisionStay", new Collision { gameObject = a.gameObject, rigidbody = bodyA });
+                Meet(a, b);
+                Meet(b, a);
             }
 
         foreach (var (a, b) in now)
@@ -195,13 +191,15 @@ public static class Physics
         touching = now;
     }
 
+    static void Meet(Collider a, Collider b) =>
+        Engine.SendAll(a.gameObject, "OnCollisionStay", new Collision { gameObject = b.gameObject, rigidbody = b.attachedRigidbody });
+
     static void Trigger(Collider a, Collider b, string message)
     {
         Engine.SendAll(a.gameObject, message, b);
         Engine.SendAll(b.gameObject, message, a);
     }
 
-    // Moves the body out and takes away its speed into what it met.
     static void Push(Rigidbody body, Vector3 shift)
     {
         body.transform.position += shift;

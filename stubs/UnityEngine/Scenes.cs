@@ -17,10 +17,9 @@ public static class SceneManager
 
     public static int sceneCountInBuildSettings => scenes.Count;
 
-    // Adds a scene to the build, in build order; build makes its objects.
     public static void AddToBuild(string name, Action build) => scenes.Add((name, build));
 
-    public static Scene GetActiveScene() => new Scene { name = active < 0 ? "" : scenes[active].name };
+    public static Scene GetActiveScene() => new Scene { name = scenes[active].name };
 
     public static void LoadScene(int sceneBuildIndex) => pending = sceneBuildIndex;
 
@@ -31,7 +30,6 @@ public static class SceneManager
             Console.WriteLine($"Scene '{sceneName}' couldn't be loaded: it is not in the build");
     }
 
-    // Destroys the objects of the last scene and builds the one asked for.
     internal static void Apply()
     {
         if (pending < 0)
