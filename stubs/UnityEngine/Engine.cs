@@ -52,8 +52,6 @@ public static class Engine
             t.gameObject.asset = true;
     }
 
-    internal static List<GameObject> Live() => objects.Where(g => !g.asset && g.activeInHierarchy).ToList();
-
     static List<MonoBehaviour> Scripts() => Object.FindObjectsOfType<MonoBehaviour>().Where(s => s.awake).ToList();
 
     static void Start(MonoBehaviour script)

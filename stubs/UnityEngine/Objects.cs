@@ -28,7 +28,7 @@ public class Object
     }
 
     public static void Destroy(Object obj) => Engine.doomed.Add(obj);
-    public static T[] FindObjectsOfType<T>() => Engine.Live().SelectMany(g => g.components).OfType<T>().ToArray();
+    public static T[] FindObjectsOfType<T>() => Engine.objects.Where(g => !g.asset && g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
     public static T FindObjectOfType<T>() => FindObjectsOfType<T>().FirstOrDefault();
 }
 
@@ -107,7 +107,6 @@ public class Component : Object
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
     public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-    public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     public bool CompareTag(string tag) => gameObject.tag == tag;
     internal object Copy() => MemberwiseClone();
 }
