@@ -94,7 +94,9 @@ public class GameController : MonoBehaviour
                     else
                     {
                         // testing pedestal
-                        CharacterSprite = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), CharacterSpawn.position + new Vector3(25,0,0), CharacterSpawn.rotation);
+                        GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+                        CharacterSprite = Instantiate(sphere, CharacterSpawn.position + new Vector3(25,0,0), CharacterSpawn.rotation);
+                        Destroy(sphere);
                     }
 
                     // Set before spawning so overlapping pieces push apart instead of fusing.
@@ -179,6 +181,8 @@ public class GameController : MonoBehaviour
                     // Destroying the root also removes every fused child.
                     Destroy(MainObjectRB.gameObject);
                 }
+                foreach (BrokenPiece piece in _BrokenObjects)
+                    Destroy(piece.gameObject);
                 _BrokenObjects.Clear();
                 
                 if (CharacterSprite)

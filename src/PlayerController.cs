@@ -171,7 +171,7 @@ public class PlayerController : MonoBehaviour
         // The hit Rigidbody is linked to the existing joint. Clearing connectedBody in DetachItem
         // releases it.
         _GrabJoint.connectedBody = hit.rigidbody;
-        _GrabJoint.anchor = hit.collider.gameObject.transform.InverseTransformPoint(hit.point); //Put the anchor where the grab collider is first collided at. 
+        _GrabJoint.anchor = _GrabJoint.transform.InverseTransformPoint(hit.point); //Put the anchor where the grab collider is first collided at. 
     }
     private void DetachItem()
     {

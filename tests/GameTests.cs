@@ -68,6 +68,7 @@ public class GameTests
         Assert.All(vase, p => Assert.False(p));
         Assert.All(Pieces, p => Assert.Equal("click", p.ConnectNoise.name));
         Until("GAME OVER");
+        Assert.Empty(Pieces);
         Run("wait 4.8");
         Assert.Equal("Right on time!", Game._SpeachBubble.text);
         Run("wait 0.3");
@@ -163,6 +164,7 @@ public class GameTests
         piece.transform.position = Player.position + new Vector3(2, -0.5f, 0);
         Run("set <Mouse>/leftButton 1", "wait 0.05", "set <Keyboard>/w 1", "wait 0.1", "set <Keyboard>/w 0", "wait 0.5");
         Assert.Same(piece.rb, Joint.connectedBody);
+        Near(new Vector3(1.5f, -0.5f, 0), Joint.anchor);
         Near(Player.position + new Vector3(2, -0.5f, 0), piece.transform.position);
         Assert.Equal(1, Count("Sound: pickup"));
         Run("set <Mouse>/leftButton 0", "wait 0.1");

@@ -23,12 +23,7 @@ public static class SceneManager
 
     public static void LoadScene(int sceneBuildIndex) => pending = sceneBuildIndex;
 
-    public static void LoadScene(string sceneName)
-    {
-        pending = scenes.FindIndex(s => s.name == sceneName);
-        if (pending < 0)
-            Console.WriteLine($"Scene '{sceneName}' couldn't be loaded: it is not in the build");
-    }
+    public static void LoadScene(string sceneName) => pending = scenes.FindIndex(s => s.name == sceneName);
 
     internal static void Apply()
     {
