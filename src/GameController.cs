@@ -327,20 +327,19 @@ public class GameController : MonoBehaviour
     /// </summary>
     IEnumerator RevealText(string text)
     {
-        string originalString = text;
         string currentText = "";
         _SpeachBubble.SetText(currentText);
         int numCharsRevealed = 0;
-        while (numCharsRevealed < originalString.Length)
+        while (numCharsRevealed < text.Length)
         {
             // This stops before the last index so a trailing space is still revealed and Substring
             // stays in range.
-            while (numCharsRevealed < originalString.Length - 1 && originalString[numCharsRevealed] == ' ')
+            while (numCharsRevealed < text.Length - 1 && text[numCharsRevealed] == ' ')
             {
                 numCharsRevealed++;
             }
             numCharsRevealed = numCharsRevealed + 1;
-            currentText = originalString.Substring(0, numCharsRevealed);
+            currentText = text.Substring(0, numCharsRevealed);
             _SpeachBubble.SetText(currentText);
             yield return new WaitForSeconds(0.07f);
         }
