@@ -144,9 +144,9 @@ public class PlayerController : MonoBehaviour
                 mousePosOnScreen.z = Vector3.Distance(_MainCamera.gameObject.transform.position, transform.position);
 
                 //Calculate the direction of the mouse from the character position on screen.
-                Vector3 posloc = Camera.main.WorldToScreenPoint(transform.position);
-                mousePosOnScreen.x -= posloc.x;
-                mousePosOnScreen.y -= posloc.y;
+                Vector3 playerPosOnScreen = Camera.main.WorldToScreenPoint(transform.position);
+                mousePosOnScreen.x -= playerPosOnScreen.x;
+                mousePosOnScreen.y -= playerPosOnScreen.y;
 
                 float angle = Mathf.Atan2(mousePosOnScreen.y, mousePosOnScreen.x) * Mathf.Rad2Deg;
                 // Negated because a positive Y rotation turns +x toward -z. With angle 90,
